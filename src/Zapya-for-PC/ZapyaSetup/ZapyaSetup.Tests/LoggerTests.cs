@@ -10,7 +10,7 @@ namespace ZsSetup
 
         private static string ReadLog()
         {
-            using (var stream = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var stream = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
             {
                 return reader.ReadToEnd();
