@@ -22,14 +22,13 @@ namespace ZsSetup
 
         private bool RunInstallUtil(string args)
         {
-            bool flag = false;
-            ProcessStartInfo structure = new ProcessStartInfo();
-            structure.FileName = "\"" + localPath + $"\\InstallUtil\"";
-            structure.Arguments = args;
-            structure.RedirectStandardOutput = true;
-            structure.CreateNoWindow = true;
-            structure.UseShellExecute = false;
-            ProcessStartInfo processStartInfo = structure;
+            bool success = false;
+            ProcessStartInfo processStartInfo = new ProcessStartInfo();
+            processStartInfo.FileName = "\"" + localPath + $"\\InstallUtil\"";
+            processStartInfo.Arguments = args;
+            processStartInfo.RedirectStandardOutput = true;
+            processStartInfo.CreateNoWindow = true;
+            processStartInfo.UseShellExecute = false;
             Process process = Process.Start(processStartInfo);
             if (process != null)
             {
@@ -38,10 +37,10 @@ namespace ZsSetup
                 int exitCode = process.ExitCode;
                 string strOutput = streamReader.ReadToEnd();
                 streamReader.Close();
-                flag = (exitCode == 0);
+                success = (exitCode == 0);
                 Logger.Instance.Info(strOutput);
             }
-            return flag;
+            return success;
         }
 
         public static bool AddRegistryKey(string keyName, string keyValue)
