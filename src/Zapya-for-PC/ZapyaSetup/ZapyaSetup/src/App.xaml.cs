@@ -24,7 +24,7 @@ namespace ZsSetup
         {
             bool success = false;
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
-            processStartInfo.FileName = "\"" + localPath + $"\\InstallUtil\"";
+            processStartInfo.FileName = "\"" + localPath + "\\InstallUtil\"";
             processStartInfo.Arguments = args;
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.CreateNoWindow = true;
@@ -99,10 +99,10 @@ namespace ZsSetup
 
                 if (isServiceInstalled)
                 {
-                    RunInstallUtil(" -u /LogFile= \"" + localPath + $"\\ZapyaService.exe\"");
+                    RunInstallUtil(" -u /LogFile= \"" + localPath + "\\ZapyaService.exe\"");
                     Logger.Instance.Info("old ZapyaService uninstalled");
                 }
-                RunInstallUtil("  /LogFile= \"" + localPath + $"\\ZapyaService.exe\"");
+                RunInstallUtil("  /LogFile= \"" + localPath + "\\ZapyaService.exe\"");
                 Logger.Instance.Info("ZapyaService installed");
 
                 AddRegistryKey("ServicesPipeTimeout", "60000");

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Policy;
 
 namespace ZsSetup
 {
@@ -15,7 +14,7 @@ namespace ZsSetup
             Debug = 8,
         }
 
-        private Logger.LogLevel level { get; set; }
+        private LogLevel level { get; set; }
         private StreamWriter fd;
 
         private static readonly Logger instance = new Logger();
@@ -32,7 +31,7 @@ namespace ZsSetup
             {
                 Directory.CreateDirectory(path);
             }
-            path += $"\\ZsInstaller.log";
+            path += "\\ZsInstaller.log";
 
             try
             {
