@@ -80,8 +80,8 @@ namespace ZsSetup
             string curProcessPath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
 
             curProcessPath.Replace("\"", "");
-            int id = curProcessPath.LastIndexOf("\\");
-            localPath = curProcessPath.Substring(0, id);
+            int separatorIndex = curProcessPath.LastIndexOf("\\");
+            localPath = curProcessPath.Substring(0, separatorIndex);
             Logger.Instance.Info(localPath);
             try
             {
